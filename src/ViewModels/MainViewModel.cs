@@ -208,16 +208,16 @@ public partial class MainViewModel : ObservableObject
                 var elapsed = DateTime.Now - startTime;
                 ProgressText = $"{p * 100:F0}%";
                 item.StatusText = $"▶ 压缩中 {p * 100:F0}%";
-                // Minutes and Seconds are TimeSpan components, so a run past one hour shows only
-                // the part below the hour.
-                ElapsedText = $"已用时 {elapsed.Minutes:D2}:{elapsed.Seconds:D2}";
+                // Whole minutes come from TotalMinutes, so a run past one hour keeps counting
+                // (75:00) instead of starting again from 00.
+                ElapsedText = $"已用时 {(int)elapsed.TotalMinutes:D2}:{elapsed.Seconds:D2}";
                 if (p > 0.01)
                 {
                     // Linear extrapolation from the elapsed time: at p = 0.25 after 60 s, total is
                     // 60 / 0.25 = 240 s, so 180 s remain. Below 1% the ratio swings too wildly to
                     // show.
                     var remaining = TimeSpan.FromSeconds(elapsed.TotalSeconds / p - elapsed.TotalSeconds);
-                    ElapsedText += $"  预计剩余 {remaining.Minutes:D2}:{remaining.Seconds:D2}";
+                    ElapsedText += $"  预计剩余 {(int)remaining.TotalMinutes:D2}:{remaining.Seconds:D2}";
                 }
             });
 
