@@ -13,12 +13,14 @@ namespace SupervisionAssistant.VideoCompressor.Tests;
 internal static class TestSupport
 {
     public static readonly string TempRoot = Path.Combine(Path.GetTempPath(), "VideoCompressorTests-" + Environment.ProcessId);
+    public static readonly string DataHome = Path.Combine(TempRoot, "data");
 
     [ModuleInitializer]
     internal static void UseTempSettings()
     {
-        // SettingsService 取 LocalApplicationData，Linux 上即 $XDG_DATA_HOME
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(TempRoot, "data"));
+        // SettingsService 取 LocalApplicationData，Linux 上即 $XDG_DATA_HOME（目录须已存在，否则得到空路径）
+        Directory.CreateDirectory(DataHome);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
     }
 
     public static string NewFolder()
