@@ -18,9 +18,9 @@ public class UploadService
     public UploadService(SettingsService settings)
     {
         _settings = settings;
-        // One HttpClient for the service's lifetime, with the default 100 s timeout, which also
-        // applies to long uploads.
-        _httpClient = new HttpClient();
+        // One HttpClient for the service's lifetime, with no overall timeout: a large video on a
+        // normal connection can take longer than the default 100 s to send.
+        _httpClient = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
     }
 
     /// <summary>

@@ -69,6 +69,23 @@ public class UploadJobTests
         Assert.Equal("lesson_压缩", File.ReadAllText(Path.Combine(task, "taskName.txt")));
         Assert.Equal(File.ReadAllBytes(vm.LastResult!.OutputPath), File.ReadAllBytes(Path.Combine(task, "lesson_压缩.mp4")));
 
+        // 慢速连接：服务器超过 100 秒（HttpClient 的默认超时）才收完请求并答复，上传仍须成功
+        var slow = new TcpListener(IPAddress.Loopback, 0);
+        slow.Start();
+        var slowServer = Task.Run(async () =>
+        {
+            using var client = await slow.AcceptTcpClientAsync();
+            await Task.Delay(TimeSpan.FromSeconds(105));
+            var stream = client.GetStream();
+            while (client.Available > 0) _ = await stream.ReadAsync(new byte[client.Available]);
+            await stream.WriteAsync("HTTP/1.1 200 OK\r\nContent-Length: 2\r\nConnection: close\r\n\r\n{}"u8.ToArray());
+        });
+        SaveTokenSettings(vm, "review-token", $"http://127.0.0.1:{((IPEndPoint)slow.LocalEndpoint).Port}/api/class-video-review/tasks");
+        await vm.UploadToServerCommand.ExecuteAsync(null);
+        slow.Stop();
+        Assert.Equal("✓ 上传成功！", vm.StatusMessage);
+        await slowServer;
+
         SaveTokenSettings(vm, "wrong-token", server.Url);
         await vm.UploadToServerCommand.ExecuteAsync(null);
         Assert.StartsWith("✗ 上传失败：上传失败（HTTP 401）", vm.StatusMessage);
