@@ -28,7 +28,7 @@ public class FFmpegService
     private readonly string _ffmpegDir;
     /// <summary>
     /// Null until the first probe runs; after that it holds the cached answer, including false when
-    /// ffmpeg is missing or the probe throws.
+    /// ffmpeg is missing or the probe throws. A cancelled probe caches nothing.
     /// </summary>
     private bool? _nvencAvailable;
 
@@ -89,7 +89,7 @@ public class FFmpegService
             // Any non-zero exit, such as a missing GPU or driver, counts as unsupported.
             _nvencAvailable = proc.ExitCode == 0;
         }
-        catch
+        catch when (!ct.IsCancellationRequested)
         {
             // 打不开 ffmpeg 或检测出错 → 不支持
             _nvencAvailable = false;
