@@ -56,6 +56,7 @@ public partial class MainViewModel : ObservableObject
         catch
         {
             HardwareAccelAvailable = false;
+            HardwareAccelHint = "⚡ 硬件加速（无可用 NVIDIA GPU 或显卡驱动过旧，需 ≥610）";
         }
     }
 
