@@ -124,13 +124,11 @@ public partial class MainViewModel : ObservableObject
     private async Task StartCompression()
     {
         if (State is CompressionState.Analyzing or CompressionState.Compressing) return;
-        // After a failed run, failed and canceled items are reset to Waiting so a second Start
-        // retries them along with any untouched items.
-        if (State == CompressionState.Failed)
-        {
-            foreach (var x in Queue.Where(i => i.Status is BatchItemStatus.Failed or BatchItemStatus.Canceled))
-            { x.Status = BatchItemStatus.Waiting; x.StatusText = "⏳ 等待中"; x.Progress = 0; }
-        }
+        // Canceled items, and after a failed run failed ones too, are reset to Waiting so a second
+        // Start retries them along with any untouched items.
+        foreach (var x in Queue.Where(i => i.Status == BatchItemStatus.Canceled ||
+                                           (State == CompressionState.Failed && i.Status == BatchItemStatus.Failed)))
+        { x.Status = BatchItemStatus.Waiting; x.StatusText = "⏳ 等待中"; x.Progress = 0; }
         // Nothing to do when no item is Waiting, e.g. when everything has already completed.
         if (!Queue.Any(i => i.Status == BatchItemStatus.Waiting)) return;
 
