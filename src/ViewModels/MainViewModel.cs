@@ -421,9 +421,11 @@ public partial class MainViewModel : ObservableObject
             });
         }
 
-        // While a batch runs, new items are only queued; the running loop will reach them, and
-        // re-analysing here would overwrite the display of the file being compressed.
-        if (State is CompressionState.Analyzing or CompressionState.Compressing) // 正在压缩时不干扰
+        // While a batch runs (verifying or cancelling included), new items are only queued; the
+        // running loop will reach them, and re-analysing here would overwrite the display of the
+        // file being compressed.
+        if (State is CompressionState.Analyzing or CompressionState.Compressing
+            or CompressionState.Verifying or CompressionState.Cancelling) // 正在压缩时不干扰
         {
             StatusMessage = $"已加入队列 {newOnes.Count} 个文件，将依次压缩";
             return;
