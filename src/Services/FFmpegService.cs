@@ -134,7 +134,7 @@ public class FFmpegService
             // last stream of each type wins.
             foreach (var stream in streams.EnumerateArray())
             {
-                var codecType = stream.TryGetProperty("codec_type", out var ct2) ? ct2.GetString() : "";
+                var codecType = stream.TryGetProperty("codec_type", out var type) ? type.GetString() : "";
                 if (codecType == "video")
                 {
                     if (stream.TryGetProperty("width", out var w)) width = w.GetInt32();
