@@ -44,8 +44,7 @@ public partial class MainViewModel : ObservableObject
     {
         try
         {
-            var available = await _ffmpeg.IsNvencAvailableAsync();
-            HardwareAccelAvailable = available;
+            HardwareAccelAvailable = await _ffmpeg.IsNvencAvailableAsync();
             // The saved preference is applied only when NVENC was actually detected, so a saved
             // "on" never enables encoding on a machine without it.
             UseHardwareAccel = HardwareAccelAvailable && _settings.HardwareAcceleration;
@@ -117,7 +116,7 @@ public partial class MainViewModel : ObservableObject
         // With no custom folder chosen, the default output path next to the input file is used.
         return string.IsNullOrEmpty(_customOutputDir)
             ? def
-            : Path.Combine(_customOutputDir!, Path.GetFileName(def));
+            : Path.Combine(_customOutputDir, Path.GetFileName(def));
     }
 
     [RelayCommand]
@@ -234,7 +233,6 @@ public partial class MainViewModel : ObservableObject
             // The output is probed again so the shown sizes and formats come from the written
             // file, not from the settings requested.
             var output = await _ffmpeg.GetVideoInfoAsync(item.OutputPath, ct);
-            var elapsed2 = DateTime.Now - startTime;
             LastResult = new CompressionResult
             {
                 Success = true,
@@ -245,7 +243,7 @@ public partial class MainViewModel : ObservableObject
                 OutputAudioSampleRate = output.AudioSampleRate,
                 OutputAudioChannels = output.AudioChannels,
                 OutputDuration = output.DurationSeconds,
-                Elapsed = elapsed2,
+                Elapsed = DateTime.Now - startTime,
                 FileSize = info.FileSize,
                 QualityCheckPassed = passed,
                 QualityCheckMessage = message
