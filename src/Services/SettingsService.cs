@@ -84,8 +84,7 @@ public class SettingsService
     {
         if (_cache is not null) return _cache;
 
-        var dir = SettingsDir;
-        if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
+        if (!Directory.Exists(SettingsDir)) Directory.CreateDirectory(SettingsDir);
 
         if (File.Exists(SettingsPath))
         {
@@ -104,8 +103,7 @@ public class SettingsService
 
     private void Save()
     {
-        var dir = SettingsDir;
-        if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
+        if (!Directory.Exists(SettingsDir)) Directory.CreateDirectory(SettingsDir);
         var json = JsonSerializer.Serialize(_cache, new JsonSerializerOptions { WriteIndented = true });
         // Every setter rewrites the whole file; concurrent writers from two instances would
         // replace each other's changes.
